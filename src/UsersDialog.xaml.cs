@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using SelraBex.Lib.Core;
 using SelraBex.Lib.DataModel;
+using SelraBex.Lib.Enums;
 using SelraBex.Lib.Extensions;
 using SelraBex.Lib.Utils;
 using MahApps.Metro.Controls;
@@ -44,7 +45,7 @@ namespace SelraBex
                 TxtIdentityNumber.Text = filterDto.IdentityNumber;
             }
 
-            if (filterDto.PolicyStatus == PolicyStatusType.Empty)
+            if (filterDto.PolicyStatus == PolicyStatus.None)
                 return;
 
             // The enum value is used directly as an item index, so each combo item must sit at the

@@ -1,0 +1,10 @@
+namespace SelraBex.Lib.Enums
+{
+    public enum ConnectionStatus
+    {
+        None,
+        Connected,
+        ProxyExists,
+        NoConnection
+    }
+}

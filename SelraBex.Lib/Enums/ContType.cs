@@ -1,0 +1,9 @@
+namespace SelraBex.Lib.Enums
+{
+    public enum ContType
+    {
+        None,
+        Employee,
+        Employer
+    }
+}

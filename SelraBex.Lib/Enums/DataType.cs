@@ -1,0 +1,9 @@
+namespace SelraBex.Lib.Enums
+{
+    public enum DataType
+    {
+        None,
+        Enrollment,
+        Collection
+    }
+}

@@ -1,0 +1,10 @@
+namespace SelraBex.Lib.Enums
+{
+    public enum FileStatus
+    {
+        None,
+        Waiting,
+        Sent,
+        Completed
+    }
+}

@@ -1,0 +1,10 @@
+namespace SelraBex.Lib.Enums
+{
+    public enum PolicyStatus
+    {
+        None,
+        Active,
+        Cancelled,
+        NotFound
+    }
+}
