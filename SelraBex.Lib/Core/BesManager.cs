@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
@@ -131,7 +132,7 @@ namespace SelraBex.Lib.Core
         public static BaseResponse RequestBulkCustomerInfo(int id, byte[] file)
         {
             var content = new ByteArrayContent(file);
-            content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
+            content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
             var response = Post("RequestBulkCustomerInfo", content, out var reply);
 
             if (response.Success)
