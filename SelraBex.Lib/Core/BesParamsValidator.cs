@@ -41,15 +41,15 @@ namespace SelraBex.Lib.Core
                 return;
             }
 
-            var proxyUri = WebRequest.DefaultWebProxy?.GetProxy(serviceUri);
-            if (proxyUri != null && proxyUri != serviceUri)
-            {
-                BesParams.ConnectionStatus = ConnectionStatus.ProxyExists;
-                return;
-            }
-
             try
             {
+                var proxyUri = WebRequest.DefaultWebProxy?.GetProxy(serviceUri);
+                if (proxyUri != null && proxyUri != serviceUri)
+                {
+                    BesParams.ConnectionStatus = ConnectionStatus.ProxyExists;
+                    return;
+                }
+
                 using (var client = BesManager.CreateClient())
                 {
                     client.GetAsync(serviceUri).Wait();
