@@ -44,18 +44,21 @@ namespace SelraBex
 
             BesLogger.Instance.Error(exception, "Beklenmeyen bir hata oluştu!");
 
-            // This handler can run off the UI thread, so this use of the main window may need the
+            // This handler can run off the UI thread, so the main window is used through the
             // dispatcher.
-            var mainwindow = Current.MainWindow as MainWindow;
-            if (mainwindow == null)
+            Current.Dispatcher.Invoke(() =>
             {
-                MessageBox.Show(exception.Message, "Beklenmeyen bir hata oluştu!", MessageBoxButton.OK,
-                    MessageBoxImage.Hand);
-            }
-            else
-            {
-                mainwindow.ShowUnhandledException(exception.Message);
-            }
+                var mainwindow = Current.MainWindow as MainWindow;
+                if (mainwindow == null)
+                {
+                    MessageBox.Show(exception.Message, "Beklenmeyen bir hata oluştu!", MessageBoxButton.OK,
+                        MessageBoxImage.Hand);
+                }
+                else
+                {
+                    mainwindow.ShowUnhandledException(exception.Message);
+                }
+            });
         }
     }
 }

@@ -155,8 +155,16 @@ namespace SelraBex
 			}).ContinueWith(t =>
 					{
 						// This runs even when the checks failed. It returns on its own when there
-						// is no database connection.
-						InitializeDataList();
+						// is no database connection. A load that throws is shown, and the panel then
+						// goes on as below.
+						try
+						{
+							InitializeDataList();
+						}
+						catch (Exception ex)
+						{
+							ShowUnhandledException(ex.Message);
+						}
 
 						// The panel stays open with the close button shown, so the user can read
 						// the errors before dismissing it.
@@ -271,6 +279,13 @@ namespace SelraBex
 		    Task<List<CompanyInfoDto>>.Factory.StartNew(() => FilterData(filter))
 			    .ContinueWith(dbRecords =>
 		    {
+			    if (dbRecords.IsFaulted)
+			    {
+				    ExecutePanelCloseCommand();
+				    ShowUnhandledException(dbRecords.Exception.GetBaseException().Message);
+				    return;
+			    }
+
 			    // The list is refilled in place rather than replaced, because the grid is bound to
 			    // this exact collection instance.
 			    CompanyInfoList.Clear();
@@ -542,6 +557,12 @@ namespace SelraBex
 		    {
 			    ExecutePanelCloseCommand();
 
+			    if (t.IsFaulted)
+			    {
+				    ShowUnhandledException(t.Exception.GetBaseException().Message);
+				    return;
+			    }
+
 				if (string.IsNullOrEmpty(t.Result))
 				{
 					this.ShowModalMessageExternal("Bilgi", "Gönderim başarı ile tamamlandı");
@@ -622,6 +643,12 @@ namespace SelraBex
 			}).ContinueWith(t =>
 			{
 				ExecutePanelCloseCommand();
+
+				if (t.IsFaulted)
+				{
+					ShowUnhandledException(t.Exception.GetBaseException().Message);
+					return;
+				}
 
 				if (string.IsNullOrEmpty(t.Result))
 				{
