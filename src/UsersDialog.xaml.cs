@@ -63,8 +63,8 @@ namespace SelraBex
         /// </summary>
         public void GetUserList()
         {
-            var getSingle = BesManager.GetSingle(_id, BesParams.DefaultJsonSerializerSettings);
-            foreach (var customerInfo in getSingle.RequestCompanyInfo.CustomerInfo)
+            var request = BesManager.GetSingle(_id, BesParams.DefaultJsonSerializerSettings);
+            foreach (var customerInfo in request.RequestCompanyInfo.CustomerInfo)
             {
                 CustomerList.Add(customerInfo);
             }
@@ -159,10 +159,10 @@ namespace SelraBex
             // integer, and Convert.ToInt32 throws if the Tag is not numeric.
             if (CmbFundChoice != null && CmbFundChoice.SelectedIndex != 0)
             {
-                var cmbPolicyType = CmbFundChoice.SelectedItem as ComboBoxItem;
-                if (cmbPolicyType != null)
+                var cmbFundChoice = CmbFundChoice.SelectedItem as ComboBoxItem;
+                if (cmbFundChoice != null)
                 {
-                    result.FundChoice = Convert.ToInt32(cmbPolicyType.Tag);
+                    result.FundChoice = Convert.ToInt32(cmbFundChoice.Tag);
                 }
             }
 
