@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -13,9 +12,7 @@ using SelraBex.Lib;
 using SelraBex.Lib.Core;
 using SelraBex.Lib.DataModel;
 using SelraBex.Lib.Enums;
-using SelraBex.Lib.Extensions;
 using MahApps.Metro.Controls.Dialogs;
-using NLog;
 
 namespace SelraBex
 {
